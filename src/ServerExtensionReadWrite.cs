@@ -21,7 +21,7 @@ namespace ServerExtensionReadWrite
         private readonly RequestListener requestListener = new RequestListener();
         private static Object myLock = new Object(); 
         //value set by the timer callback
-        private static long aString = 0;
+        private static long currentSecond = 0;
 
         public ServerExtensionReadWrite()
         {
@@ -36,7 +36,7 @@ namespace ServerExtensionReadWrite
             {
 
               // DateTime.Second is always 0 to 59, so this field stays in that range.
-              aString=DateTime.Now.Second;
+              currentSecond=DateTime.Now.Second;
               
             }
         }
@@ -89,7 +89,7 @@ namespace ServerExtensionReadWrite
                             
                                 // Each assignment replaces the previous one, so the reply is the
                                 // second as text, or 7777 when the command is set.
-                                cmd.ReadValue = (aString).ToString();
+                                cmd.ReadValue = (currentSecond).ToString();
 
                                 if (cmd.IsSet)
                                 {
@@ -104,7 +104,7 @@ namespace ServerExtensionReadWrite
 
 
                             case "WriteValueInt":
-                                cmd.ReadValue = (aString);
+                                cmd.ReadValue = (currentSecond);
 
                                 // A write returns 7777 only when a value is actually supplied;
                                 // otherwise the reply is the current second.
