@@ -89,7 +89,7 @@ namespace ServerExtensionReadWrite
                             
                                 // Each assignment replaces the previous one, so the reply is the
                                 // second as text, or 7777 when the command is set.
-                                cmd.ReadValue = (currentSecond).ToString();
+                                cmd.ReadValue = currentSecond.ToString();
 
                                 if (cmd.IsSet)
                                 {
@@ -104,7 +104,7 @@ namespace ServerExtensionReadWrite
 
 
                             case "WriteValueInt":
-                                cmd.ReadValue = (currentSecond);
+                                cmd.ReadValue = currentSecond;
 
                                 // A write returns 7777 only when a value is actually supplied;
                                 // otherwise the reply is the current second.
