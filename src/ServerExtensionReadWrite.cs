@@ -1,4 +1,3 @@
-using ServerExtensionReadWrite;
 using System;
 using TcHmiSrv.Core;
 using TcHmiSrv.Core.General;
