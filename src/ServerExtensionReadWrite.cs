@@ -44,7 +44,7 @@ namespace ServerExtensionReadWrite
         /// The field initializer runs on construction, before Init, so ticks begin 200 ms after the
         /// instance is created and then repeat every 500 ms.
         /// </summary>
-        Timer iTimer = new Timer(timerMethod, null, 200, 500);
+        Timer timer = new Timer(timerMethod, null, 200, 500);
        
         public ErrorValue Init()
         {
